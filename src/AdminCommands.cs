@@ -114,27 +114,25 @@ namespace Eco.Renvomex.Administration
         public static void ExportChatLog(User user)
         {
             CheckDir();
-            // Strips markup tags such as "<color=red>" from message text; the pattern needs at
-            // least two characters between the brackets, so "<b>" is left in place.
-            Regex tagRegex = new Regex("<[^>].+?>");
+            // Strips markup tags such as "<b>" or "<color=red>" from message text, each tag alone.
+            Regex tagRegex = new Regex("<[^>]+>");
             StringBuilder log = new StringBuilder();
             log.AppendLine("Tag,TimeSent,Sender,Text");
             // The full double range asks for every stored player message regardless of time.
             foreach (var message in Eco.Gameplay.Systems.Chat.ChatServer.GetPlayerMessages(double.MinValue, double.MaxValue))
             {
-                // Fields are neither quoted nor escaped, so commas in text still split the column;
-                // newlines are removed so each message stays on one row.
+                // Fields are not quoted, so commas in text become spaces; newlines are removed so
+                // each message stays on one row.
                 log.AppendLine($"{message.Tag},{message.TimeSeconds.ToString()},{message.Sender}," +
-                    $"{tagRegex.Replace(message.Text, string.Empty).Replace("\n", string.Empty)}");
+                    $"{tagRegex.Replace(message.Text, string.Empty).Replace("\n", string.Empty).Replace(',', ' ')}");
             }
 
             // Ensure that Logs dir exists
             if (!Directory.Exists(Path.Combine(OutDirectory, "ChatLogs")))
                 Directory.CreateDirectory(Path.Combine(OutDirectory, "ChatLogs"));
 
-            // "hh" is the 12-hour clock with no AM/PM, so exports twelve hours apart within a
-            // second share a name and the later one overwrites.
-            string filename = $"ChatLogs{Path.DirectorySeparatorChar}ChatLog_{DateTime.Now.ToString("yyMMddhhmmss")}.csv";
+            // Second precision with a 24-hour clock.
+            string filename = $"ChatLogs{Path.DirectorySeparatorChar}ChatLog_{DateTime.Now.ToString("yyMMddHHmmss")}.csv";
             StreamWriter sw = new StreamWriter(Path.Combine(OutDirectory, filename));
             sw.Write(log.ToString());
             sw.Close();
@@ -248,11 +246,15 @@ namespace Eco.Renvomex.Administration
                 csvLines.Add(Text.Int(kvp.Key));
                 foreach (var dataEntry in kvp.Value)
                 {
-                    // Each statistic's list starts with its name, then gets values only at times
-                    // it reported, so a series with gaps shifts left against the time row.
-                    stringDict.GetOrAdd(dataEntry.Key, () => new List<string> { dataEntry.Key }).Add(Text.Num(dataEntry.Value));
+                    // Each statistic's list starts with its name; empty cells fill the times it did
+                    // not report, so each value stays under its own time.
+                    var row = stringDict.GetOrAdd(dataEntry.Key, () => new List<string> { dataEntry.Key });
+                    row.AddRange(Enumerable.Repeat(string.Empty, csvLines.Count - 1 - row.Count));
+                    row.Add(Text.Num(dataEntry.Value));
                 }
             }
+            foreach (var row in stringDict.Values)
+                row.AddRange(Enumerable.Repeat(string.Empty, csvLines.Count - row.Count));
 
             // Join all lines together, the time row first.
             var lines = new[] { csvLines }.Concat(stringDict.Values);
