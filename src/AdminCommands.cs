@@ -204,9 +204,9 @@ namespace Eco.Renvomex.Administration
             foreach (var group in groupAndItemText.Keys)
             {
                 var sw = new StreamWriter($"{dirPath}{group}.txt");
-                foreach (var pair in groupAndItemText[group].Keys)
+                foreach (var itemName in groupAndItemText[group].Keys)
                 {
-                    sw.WriteLine(groupAndItemText[group][pair]);
+                    sw.WriteLine(groupAndItemText[group][itemName]);
                 }
                 sw.Close();
             }
@@ -239,25 +239,25 @@ namespace Eco.Renvomex.Administration
 
             // The output is transposed: the first line holds the time points and each later line
             // is one statistic across those times.
-            var csvLines = new List<string> { "Seconds since server start:" };
-            var stringDict = new Dictionary<string, List<string>>();
+            var timeRow = new List<string> { "Seconds since server start:" };
+            var statRows = new Dictionary<string, List<string>>();
             foreach (var kvp in data.OrderBy(kvp => kvp.Key))
             {
-                csvLines.Add(Text.Int(kvp.Key));
+                timeRow.Add(Text.Int(kvp.Key));
                 foreach (var dataEntry in kvp.Value)
                 {
                     // Each statistic's list starts with its name; empty cells fill the times it did
                     // not report, so each value stays under its own time.
-                    var row = stringDict.GetOrAdd(dataEntry.Key, () => new List<string> { dataEntry.Key });
-                    row.AddRange(Enumerable.Repeat(string.Empty, csvLines.Count - 1 - row.Count));
+                    var row = statRows.GetOrAdd(dataEntry.Key, () => new List<string> { dataEntry.Key });
+                    row.AddRange(Enumerable.Repeat(string.Empty, timeRow.Count - 1 - row.Count));
                     row.Add(Text.Num(dataEntry.Value));
                 }
             }
-            foreach (var row in stringDict.Values)
-                row.AddRange(Enumerable.Repeat(string.Empty, csvLines.Count - row.Count));
+            foreach (var row in statRows.Values)
+                row.AddRange(Enumerable.Repeat(string.Empty, timeRow.Count - row.Count));
 
             // Join all lines together, the time row first.
-            var lines = new[] { csvLines }.Concat(stringDict.Values);
+            var lines = new[] { timeRow }.Concat(statRows.Values);
             // Every cell is wrapped in double quotes.
             var output = string.Join("\n", lines.Select(line => string.Join(",", line.Select(entry => $"\"{entry}\""))));
 
@@ -269,7 +269,7 @@ namespace Eco.Renvomex.Administration
             foreach (var psm in PlayerActions.StatManagers)
             {
                 List<string> header = null;
-                var lines1 = new List<List<string>>();
+                var actionLines = new List<List<string>>();
                 foreach (var action in psm.GetAllActions())
                 {
                     // Actions are serialized through LiteDB so every public field becomes a column
@@ -280,10 +280,10 @@ namespace Eco.Renvomex.Administration
                         // Columns come from the first action only, minus the database id; keys
                         // that later actions add are dropped.
                         header = doc.Keys.Where(str => str != "_id").ToList();
-                        lines1.Add(header);
+                        actionLines.Add(header);
                     }
                     var line = new List<string>();
-                    lines1.Add(line);
+                    actionLines.Add(line);
                     foreach (var key in header)
                     {
                         // Commas become spaces and quotes, escaped or not, are removed so the
@@ -294,9 +294,9 @@ namespace Eco.Renvomex.Administration
                     }
                 }
                 // A stat manager with no recorded actions produces no file.
-                if (lines1.Any())
+                if (actionLines.Any())
                 {
-                    var actionOutput = string.Join("\n", lines1.Select(line => string.Join(",", line.Select(entry => $"\"{entry}\""))));
+                    var actionOutput = string.Join("\n", actionLines.Select(line => string.Join(",", line.Select(entry => $"\"{entry}\""))));
                     using (var sw = new StreamWriter(Path.Combine(outDir,$"PlayerAction-{psm.DisplayName} ({psm.Unit}).csv")))
                     {
                         sw.Write(actionOutput);
