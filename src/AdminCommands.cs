@@ -179,9 +179,8 @@ namespace Eco.Renvomex.Administration
                     groupAndItemText[item.Group].Add(name, name);
                     // Food entries get five indented nutrition lines after the name, each to one
                     // decimal, e.g. "    calories: 120.0".
-                    if (item is FoodItem)
+                    if (item is FoodItem food)
                     {
-                        var food = item as FoodItem;
                         StringBuilder rawFoodPlusNutrition = new StringBuilder();
                         rawFoodPlusNutrition.AppendLine($"    calories: {food.Calories.ToString("0.0")}");
                         rawFoodPlusNutrition.AppendLine($"    carbs: {food.Nutrition.Carbs.ToString("0.0")}");
@@ -332,8 +331,8 @@ namespace Eco.Renvomex.Administration
             // the world backup.
             Eco.Core.PluginManager.Controller.ForEach(plugin =>
             {
-                if (plugin is Eco.Core.Plugins.Interfaces.IConfigurablePlugin)
-                    (plugin as Eco.Core.Plugins.Interfaces.IConfigurablePlugin).SaveConfig();
+                if (plugin is IConfigurablePlugin configurablePlugin)
+                    configurablePlugin.SaveConfig();
             });
             Echo("[Administration] Saved the game.", user);
         }
